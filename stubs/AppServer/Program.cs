@@ -45,6 +45,7 @@ namespace AppServer
         }
     }
 
+    // Mono's WCF sends the message of a FaultException to the client only with IncludeExceptionDetailInFaults.
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
     public class AppServerService : IAppServerService
     {

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using KNmRreceBD;
 
 namespace KNmRreceBD.Tests
@@ -37,10 +38,21 @@ namespace KNmRreceBD.Tests
             if (process.StandardOutput.ReadLine() == null) throw new InvalidOperationException("The app server stand-in did not start");
         }
 
-        public KNmRrece Login(string user = "ADMIN", string password = "admin123")
+        /// <summary>
+        /// Mono's net.tcp listener loses a connection that comes in while the previous session is
+        /// still closing on the server, so each new session waits a moment first.
+        /// </summary>
+        public KNmRrece Connect()
         {
+            Thread.Sleep(200);
             KNmRrece com = new KNmRrece();
             com.Set_Appserver(Address, Name);
+            return com;
+        }
+
+        public KNmRrece Login(string user = "ADMIN", string password = "admin123")
+        {
+            KNmRrece com = Connect();
             object data;
             string error;
             if (com.ProgramLogin(new object[] { user, password }, out data, out error) != 0) throw new InvalidOperationException(error);

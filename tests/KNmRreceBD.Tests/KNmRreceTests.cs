@@ -43,9 +43,8 @@ namespace KNmRreceBD.Tests
         [Fact]
         public void ProgramLoginAcceptsTheUserAndRefusesAWrongPassword()
         {
-            using (KNmRrece com = new KNmRrece())
+            using (KNmRrece com = server.Connect())
             {
-                com.Set_Appserver(server.Address, AppServerProcess.Name);
                 object data;
                 string error;
                 Assert.Equal(1, com.ProgramLogin(new object[] { "ADMIN", "wrong" }, out data, out error));
@@ -264,6 +263,21 @@ namespace KNmRreceBD.Tests
                 Thread.Sleep(1500);
                 COMException ex = Assert.Throws<COMException>(() => com.AS_GetProviderNames());
                 Assert.Equal(typeof(TimeoutException).FullName + "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", ex.Message);
+            }
+        }
+
+        [Fact]
+        public void ARefusedReloginReachesTheCallerWithTheLoginError()
+        {
+            int recsOut;
+            object parameters = DBNull.Value, owner = null, data;
+            string error;
+            using (KNmRrece com = server.Login("CONSULTA", "consulta123"))
+            {
+                com.EjecutarSQL(new object[] { "UPDATE USUARIOS SET CLAVE = 'otra' WHERE USUARIO = 'CONSULTA'" }, out data, out error);
+                Thread.Sleep(1500);
+                COMException ex = Assert.Throws<COMException>(() => com.AS_GetRecords("EMPLEADOS", -1, out recsOut, 0, "", ref parameters, ref owner));
+                Assert.Equal("Usuario o clave no validos", ex.Message);
             }
         }
     }
