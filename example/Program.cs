@@ -27,32 +27,35 @@ namespace Example
             Console.WriteLine("Login: " + string.Join(", ", (object[])login));
             Console.WriteLine("Providers: " + server.AS_GetProviderNames());
 
-            int recsOut;
-            object parameters = DBNull.Value, ownerData = null;
-            string packet = (string)server.AS_GetRecords("EMPLEADOS", -1, out recsOut, 0, "", ref parameters, ref ownerData);
-            DataTable employees = new DataTable();
-            employees.ReadXml(new StringReader(packet));
-            employees.AcceptChanges();
+            DataTable employees = Employees(server);
             Print("Employees before the update", employees);
 
             employees.Rows[0]["CARGO"] = "Jefe de nomina";
             StringWriter delta = new StringWriter();
             employees.GetChanges().WriteXml(delta, XmlWriteMode.DiffGram);
             int errorCount;
+            object ownerData = null;
             object result = server.AS_ApplyUpdates("EMPLEADOS", delta.ToString(), 0, out errorCount, ref ownerData);
             Console.WriteLine("AS_ApplyUpdates: " + errorCount + " errors, result " + (result is DBNull ? "DBNull" : result));
 
-            parameters = DBNull.Value;
-            packet = (string)server.AS_GetRecords("EMPLEADOS", -1, out recsOut, 0, "", ref parameters, ref ownerData);
-            employees = new DataTable();
-            employees.ReadXml(new StringReader(packet));
-            Print("Employees after the update", employees);
+            Print("Employees after the update", Employees(server));
 
             Console.WriteLine("Server date: " + server.BuscarFechaServidor());
             object values;
             int count = server.EjecutarSQL(new object[] { "SELECT USUARIO, PROGRAMA, FECHA FROM SALIDAS WHERE USUARIO = ?", user }, out values, out error);
             Console.WriteLine("EjecutarSQL: " + count + " rows: " + string.Join(" | ", (object[])values) + error);
             server.Dispose();
+        }
+
+        // The packet of AS_GetRecords read into a table whose rows count as unchanged, as the client's dataset holds them.
+        static DataTable Employees(KNmRrece server)
+        {
+            int recsOut;
+            object parameters = DBNull.Value, ownerData = null;
+            DataTable employees = new DataTable();
+            employees.ReadXml(new StringReader((string)server.AS_GetRecords("EMPLEADOS", -1, out recsOut, 0, "", ref parameters, ref ownerData)));
+            employees.AcceptChanges();
+            return employees;
         }
 
         static void Print(string title, DataTable table)

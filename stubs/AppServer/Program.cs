@@ -25,9 +25,8 @@ namespace AppServer
             string name = args.Length > 1 ? args[1] : "KNmRrece";
             Limit = args.Length > 2 ? double.Parse(args[2]) : 600;
             string database = Path.GetFullPath(args.Length > 3 ? args[3] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "appserver.db"));
-            bool create = !File.Exists(database);
             ConnectionString = "Data Source=" + database + ";Version=3";
-            if (create)
+            if (!File.Exists(database))
             {
                 using (SqliteConnection connection = new SqliteConnection(ConnectionString))
                 using (SqliteCommand command = new SqliteCommand(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "appserver.sql")), connection))
@@ -136,7 +135,7 @@ namespace AppServer
         {
             Check();
             string table = Table(ProviderName);
-            object[] values = (Params ?? new object[0]).Where(value => !"".Equals(value)).ToArray();
+            object[] values = Params.Where(value => !"".Equals(value)).ToArray();
             DataTable rows = Query(string.IsNullOrEmpty(CommandText) ? "SELECT * FROM " + table : CommandText, values);
             while (Count >= 0 && rows.Rows.Count > Count) rows.Rows.RemoveAt(rows.Rows.Count - 1);
             RecsOut = rows.Rows.Count;
