@@ -536,13 +536,14 @@ namespace KNmRreceBD
         #endregion
         #region Methods
         /// <summary>
-        /// This builds a new channel and replaces the old one without closing it. It also records
-        /// the endpoint values that InicializaServer uses for a relogin.
+        /// This closes the old channel, as Dispose does, and builds a new one in its place. It also
+        /// records the endpoint values that InicializaServer uses for a relogin.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             this.g_valueA = valueA;
             this.g_valueB = valueB;
+            this.Dispose();
             // ServiceWrapper sets up the channel from these two values. Their meaning is defined
             // there.
             KactusDiscovery.ServiceWrapper<ServiceReference.IAppServerService> itf = new KactusDiscovery.ServiceWrapper<ServiceReference.IAppServerService>(valueA, valueB);

@@ -3,6 +3,7 @@ using System.Data;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace KNmRreceBD.Tests
@@ -230,6 +231,40 @@ namespace KNmRreceBD.Tests
             object parameters = DBNull.Value, owner = null;
             using (KNmRrece com = server.Login())
                 Assert.Equal("Proveedor desconocido: NADA", Assert.Throws<COMException>(() => com.AS_GetRecords("NADA", -1, out recsOut, 0, "", ref parameters, ref owner)).Message);
+        }
+    }
+
+    /// <summary>
+    /// Has a server of its own, since sessions that Set_Appserver left open would keep the stand-in
+    /// from taking any further session: under Mono it takes no more after about 18 open ones.
+    /// </summary>
+    public class SetAppserverTests : IClassFixture<AppServerProcess>
+    {
+        readonly AppServerProcess server;
+
+        public SetAppserverTests(AppServerProcess server)
+        {
+            this.server = server;
+        }
+
+        [Fact]
+        public void Set_AppserverAgainClosesTheSessionItReplaces()
+        {
+            object data;
+            string error;
+            using (KNmRrece com = server.Connect())
+            {
+                Task<bool> logins = Task.Run(() =>
+                {
+                    for (int i = 0; i < 30; i++)
+                    {
+                        if (com.ProgramLogin(new object[] { "ADMIN", "admin123" }, out data, out error) != 0) return false;
+                        com.Set_Appserver(server.Address, AppServerProcess.Name);
+                    }
+                    return true;
+                });
+                Assert.True(logins.Wait(30000) && logins.Result);
+            }
         }
     }
 
