@@ -73,7 +73,7 @@ namespace KNmRreceBD
             {
                 throw new COMException(faultEx.Message);
             }
-            catch (System.ServiceModel.CommunicationException ceEx)
+            catch (System.ServiceModel.CommunicationException)
             {
                 // The retry sends the same Delta a second time. If the first attempt reached the
                 // server before the channel failed, the updates can be applied twice.
@@ -81,7 +81,7 @@ namespace KNmRreceBD
                 if (returnValue == null) return DBNull.Value;
                 return returnValue;
             }
-            catch (System.TimeoutException timeEx)
+            catch (System.TimeoutException)
             {
                 this.InicializaServer(); returnValue = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (returnValue == null) return DBNull.Value;
@@ -125,13 +125,13 @@ namespace KNmRreceBD
             {
                 throw new COMException(faultEx.Message);
             }
-            catch (System.ServiceModel.CommunicationException ceEx)
+            catch (System.ServiceModel.CommunicationException)
             {
                 this.InicializaServer(); returnValue = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ParamsAux, ref OwnerData);
                 Params = "";
                 return returnValue;
             }
-            catch (System.TimeoutException timeEx)
+            catch (System.TimeoutException)
             {
                 this.InicializaServer(); returnValue = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ParamsAux, ref OwnerData);
                 Params = "";
@@ -167,7 +167,7 @@ namespace KNmRreceBD
             {
                 throw new COMException(faultEx.Message);
             }
-            catch (System.ServiceModel.CommunicationException ceEx)
+            catch (System.ServiceModel.CommunicationException)
             {
                 // Only channel errors are retried here. A timeout is reported with the inactivity
                 // message.
@@ -194,7 +194,7 @@ namespace KNmRreceBD
             {
                 throw new COMException(faultEx.Message);
             }
-            catch (System.ServiceModel.CommunicationException ceEx)
+            catch (System.ServiceModel.CommunicationException)
             {
                 this.InicializaServer(); return com.AS_GetProviderNames();
             }
@@ -217,7 +217,7 @@ namespace KNmRreceBD
             {
                 throw new COMException(faultEx.Message);
             }
-            catch (System.ServiceModel.CommunicationException ceEx)
+            catch (System.ServiceModel.CommunicationException)
             {
                 this.InicializaServer(); return com.AS_GetParams(ProviderName, ref OwnerData);
             }
@@ -240,7 +240,7 @@ namespace KNmRreceBD
             {
                 throw new COMException(faultEx.Message);
             }
-            catch (System.ServiceModel.CommunicationException ceEx)
+            catch (System.ServiceModel.CommunicationException)
             {
                 this.InicializaServer(); return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
@@ -507,7 +507,7 @@ namespace KNmRreceBD
             {
                 throw new COMException(faultEx.Message);
             }
-            catch (System.ServiceModel.CommunicationException ceEx)
+            catch (System.ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
                 // The input is cast again because the copy from the try block is out of scope
@@ -518,7 +518,7 @@ namespace KNmRreceBD
                 pDataOUT = dataOUT;
                 return resultado;
             }
-            catch (System.TimeoutException toEx)
+            catch (System.TimeoutException)
             {
                 this.InicializaServer();
                 object[] dataIN = (object[])pDataIN;
