@@ -46,12 +46,10 @@ namespace KNmRreceBD
             // The channel is rebuilt first, because a faulted WCF session channel cannot be
             // reused. The login that follows has to run on the new channel.
             Set_Appserver(g_valueA, g_valueB);
-            int key;
             // ProgramLogin reports channel errors and timeouts by returning 0, not by throwing.
             // Only a result of 1 stops the retry here, so a failed relogin still lets the caller's
             // retry go ahead.
-            key = this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
-            if (key == 1) throw new COMException(g_Txterror);
+            if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1) throw new COMException(g_Txterror);
         }
         #endregion
         #region "Interface Midas"
@@ -308,12 +306,12 @@ namespace KNmRreceBD
             {
                 // Channel failures come back as result 0 with the exception message, not as a
                 // throw. p_data_out is set to the boxed integer 0.
-                p_data_out = (object)0; p_txtError = ceEx.Message;
+                p_data_out = 0; p_txtError = ceEx.Message;
                 return 0;
             }
             catch (System.TimeoutException toEx)
             {
-                p_data_out = (object)0; p_txtError = toEx.Message;
+                p_data_out = 0; p_txtError = toEx.Message;
                 return 0;
             }
             catch (Exception ex)
@@ -443,9 +441,7 @@ namespace KNmRreceBD
             try
             {
                 object[] dataIN = (object[])pDataIN;
-                int resultado;
-                resultado = com.GenerarRMT(dataIN);
-                return resultado;
+                return com.GenerarRMT(dataIN);
             }
             catch (System.ServiceModel.FaultException faultEx)
             {
@@ -546,8 +542,7 @@ namespace KNmRreceBD
             this.Dispose();
             // ServiceWrapper sets up the channel from these two values. Their meaning is defined
             // there.
-            KactusDiscovery.ServiceWrapper<ServiceReference.IAppServerService> itf = new KactusDiscovery.ServiceWrapper<ServiceReference.IAppServerService>(valueA, valueB);
-            this.com = itf.Channel;
+            this.com = new KactusDiscovery.ServiceWrapper<ServiceReference.IAppServerService>(valueA, valueB).Channel;
         }
         private void OnChannelFaulted(object sender, System.EventArgs e)
         {
