@@ -147,19 +147,19 @@ namespace KNmRreceBD
         /// </summary>
         public object AS_DataRequest(string ProviderName, object Data)
         {
-            object[] Data2;
+            object[] DataAux;
             if (!(Data is DBNull))
             {
-                Data2 = (Object[])Data;
+                DataAux = (Object[])Data;
             }
             else
             {
-                Data2 = new object[1];
-                Data2[0] = "";
+                DataAux = new object[1];
+                DataAux[0] = "";
             }
             try
             {
-                return com.AS_DataRequest(ProviderName, Data2);
+                return com.AS_DataRequest(ProviderName, DataAux);
             }
             catch (System.ServiceModel.FaultException faultEx)
             {
@@ -169,7 +169,7 @@ namespace KNmRreceBD
             {
                 // Only channel errors are retried here. A timeout is reported with the inactivity
                 // message.
-                this.InicializaServer(); return com.AS_DataRequest(ProviderName, Data2);
+                this.InicializaServer(); return com.AS_DataRequest(ProviderName, DataAux);
             }
             catch (System.TimeoutException timeEx)
             {
